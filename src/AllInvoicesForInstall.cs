@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
-using Android.Locations;
 using Android.OS;
 using Android.Runtime;
 using Android.Support.V4.Widget;
@@ -13,7 +12,6 @@ using Android.Widget;
 using AndroidGesture.Classes;
 using Android.Graphics;
 using System.Data;
-using Environment = Android.OS.Environment;
 
 namespace AndroidGesture
 {

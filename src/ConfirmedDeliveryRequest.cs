@@ -12,7 +12,6 @@ using Android.Util;
 using Android.Support.V4.Widget;
 using Android.Widget;
 using AndroidGesture.Classes;
-using Android.Appwidget;
 using Com.Wang.Avi;
 using System.Globalization;
 using System.Threading;
@@ -38,6 +37,11 @@ namespace AndroidGesture
         System.Collections.Generic.List<TableReport> tableItems;
         string strPhone;
         DateTime? dtDate;
+
+        protected virtual int DeliveryStatus
+        {
+            get { return 2; }
+        }
 
         public override void OnBackPressed()
         {
@@ -309,7 +313,7 @@ namespace AndroidGesture
                 string userLogin = LocalData.prefs.GetString("userName", "");
                 string password = LocalData.prefs.GetString("password", "");
 
-                DataTable dtBySales = LeadClient.GetBySalesPerson(userLogin, password, strPhone, dtDate, 2);
+                DataTable dtBySales = LeadClient.GetBySalesPerson(userLogin, password, strPhone, dtDate, DeliveryStatus);
 
                 if (dtBySales != null && dtBySales.Rows.Count > 0)
                 {

@@ -10,7 +10,6 @@ using Android.Util;
 using Android.Support.V4.Widget;
 using Android.Widget;
 using AndroidGesture.Classes;
-using Android.Appwidget;
 using Com.Wang.Avi;
 using System.Globalization;
 using System.Threading;

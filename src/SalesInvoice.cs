@@ -576,11 +576,11 @@ namespace AndroidGesture
                             productIds = new int[] { Ext.ToInt(r["productId"]) };
                         }
 
-                        // Only the first line with a nonzero lotId supplies the serial and lot;
-                        // the other lines are ignored.
-                        if (lines.Any(s => Ext.ToInt(s["lotId"]) != 0))
+                        // Only the first line with a serial supplies the serial and lot (0 when
+                        // the serial has none); the other lines are ignored.
+                        if (lines.Any(s => s["serial"].ToString() != "False"))
                         {
-                            var line = lines.Where(j => Ext.ToInt(j["lotId"]) != 0).FirstOrDefault();
+                            var line = lines.Where(j => j["serial"].ToString() != "False").FirstOrDefault();
 
                             if (line != null)
                             {
