@@ -173,6 +173,8 @@ namespace Android.Host
             App = LoadApp();
             LoadResourceIds(App);
             SharedPreferences.ReloadAll();
+            hostBusy = int.MaxValue;
+            for (int i = 0; i < 5; i++, Thread.Sleep(10)) hostBusy = Math.Min(hostBusy, BusyPoolThreads());
             looper = new Looper();
             var launcher = App.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
                 && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
@@ -536,17 +538,25 @@ namespace Android.Host
         {
             var l = looper;
             if (l == null || OnUiThread) return true;
-            int baseline = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
             var deadline = DateTime.UtcNow + QuietTimeout;
             for (int calm = 0; calm < 6;)
             {
                 if (DateTime.UtcNow > deadline) return !(LastWaitTimedOut = true);
                 Thread.Sleep(10);
-                ThreadPool.GetMaxThreads(out int mw, out int mi);
-                ThreadPool.GetAvailableThreads(out int aw, out int ai);
-                calm = l.Idle && mw - aw + mi - ai <= baseline ? calm + 1 : 0;
+                calm = l.Idle && BusyPoolThreads() <= hostBusy ? calm + 1 : 0;
             }
             return !(LastWaitTimedOut = false);
+        }
+
+        // Pool threads busy with the host's own work (a test runner's, say), counted at boot when the
+        // app has not started yet: only what is busy beyond them is the app's.
+        static int hostBusy;
+
+        static int BusyPoolThreads()
+        {
+            ThreadPool.GetMaxThreads(out int mw, out int mi);
+            ThreadPool.GetAvailableThreads(out int aw, out int ai);
+            return mw - aw + mi - ai;
         }
 
         static Looper Ui() => looper ?? throw new DeviceException("the device is not booted");
