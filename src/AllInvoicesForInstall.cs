@@ -160,6 +160,7 @@ namespace AndroidGesture
                             Toast.MakeText(this, "حدث خطأ بالخادم **>" + ex.Message, ToastLength.Short).Show();
                         }
                         GetDetails();
+                        listView.Adapter = new ReportsAdapter(this, tableItems);
                     });
                     alt.SetNeutralButton("لا", (c, ev) =>
                     {

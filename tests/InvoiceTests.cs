@@ -118,10 +118,12 @@ namespace AndroidGesture.Tests
             Device.Menu(1);
             Device.Yes();
             Assert.Equal(2, Locked(db => db.Orders.Single(o => o.Id == 207).SetupState));
-            Device.Refresh("listView");
             Assert.Contains("SO206", Device.Rows("listView").Single());
+            lock (BackOffice.Sync) BackOffice.Data.Orders.Single(o => o.Id == 207).SetupState = 0;
+            Device.Refresh("listView");
+            Assert.Equal(2, Device.Rows("listView").Count);
 
-            Device.Hold("listView", 0);
+            Device.Hold("listView", RowOf("listView", "SO206"));
             Device.Menu(0);
             Assert.IsType<InstallInvoice>(Device.Current);
             Assert.Equal("SO206", Device.Text("tvSONo"));
