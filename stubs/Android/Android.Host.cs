@@ -122,7 +122,7 @@ namespace Android.Host
         static readonly List<AlertDialog> dialogs = new List<AlertDialog>();
         static Android.Views.ContextMenu menu;
         static Activity menuOwner;
-        static readonly List<string> toasts = new List<string>(), urls = new List<string>(), logs = new List<string>();
+        static readonly List<string> toasts = new List<string>(), urls = new List<string>();
         static readonly List<Exception> crashes = new List<Exception>();
         static readonly List<Notification> notifications = new List<Notification>();
         static int toastsSeen, urlsSeen, crashesSeen;
@@ -162,7 +162,7 @@ namespace Android.Host
             Directory.CreateDirectory(DataDir);
             lock (gate)
             {
-                toasts.Clear(); urls.Clear(); logs.Clear(); crashes.Clear(); notifications.Clear();
+                toasts.Clear(); urls.Clear(); crashes.Clear(); notifications.Clear();
                 toastsSeen = urlsSeen = crashesSeen = 0;
             }
             Interlocked.Increment(ref Generation);
@@ -307,7 +307,7 @@ namespace Android.Host
             Console.Error.WriteLine("CRASH: " + e);
         }
 
-        internal static void AddLog(string line) { lock (gate) logs.Add(line); }
+        internal static void AddLog(string line) => Console.Error.WriteLine(line);
 
         internal static void AddToast(string text, Context from)
         {
@@ -629,7 +629,6 @@ namespace Android.Host
         }
 
         public static Activity Current => OnUi(() => Top);
-        public static IReadOnlyList<Activity> Activities => OnUi(() => stack.ToList());
         public static T Find<T>(string id) where T : View => OnUi(() => FindIn(Top, id) as T);
         public static string Text(string id) => Find<TextView>(id)?.Text;
 
@@ -655,10 +654,8 @@ namespace Android.Host
         public static IReadOnlyList<string> MenuEntries => OnUi(() => menu?.Items.Select(i => i.Title).ToList());
 
         public static IReadOnlyList<string> Toasts { get { lock (gate) return toasts.ToList(); } }
-        public static IReadOnlyList<string> NewToasts { get { lock (gate) return toasts.Skip(toastsSeen).ToList(); } }
         public static IReadOnlyList<string> OpenedUrls { get { lock (gate) return urls.ToList(); } }
         public static IReadOnlyList<Exception> Crashes { get { lock (gate) return crashes.ToList(); } }
-        public static IReadOnlyList<string> Logs { get { lock (gate) return logs.ToList(); } }
 
         public static IReadOnlyList<NotificationInfo> Notifications
         {
