@@ -79,7 +79,7 @@ namespace AndroidGesture
             {
                 RunOnUiThread(() =>
                 {
-                    if (tableItems != null && tableItems.Count > 0)
+                    if (tableItems != null)
                     {
                         ReportsAdapter ImageListingItem = new ReportsAdapter(this, tableItems);
                         if (ImageListingItem != null)
@@ -102,7 +102,7 @@ namespace AndroidGesture
                     {
                         RunOnUiThread(() =>
                         {
-                            if (tableItems != null && tableItems.Count > 0)
+                            if (tableItems != null)
                             {
                                 ReportsAdapter ImageListingItem = new ReportsAdapter(this, tableItems);
                                 if (ImageListingItem != null)
@@ -149,18 +149,28 @@ namespace AndroidGesture
                     alt.SetMessage("هل تريد إلغاء التركيب؟");
                     alt.SetPositiveButton("نعم", (c, ev) =>
                     {
-                        try
+                        ShowLoading(true);
+                        Task.Run(() =>
                         {
-                            var UserName = LocalData.prefs.GetString("userName", "");
-                            var Password = LocalData.prefs.GetString("password", "");
-                            QuotationClient.UpdateSetup(UserName, Password, docId, 2);
-                        }
-                        catch (Exception ex)
+                            try
+                            {
+                                var UserName = LocalData.prefs.GetString("userName", "");
+                                var Password = LocalData.prefs.GetString("password", "");
+                                QuotationClient.UpdateSetup(UserName, Password, docId, 2);
+                            }
+                            catch (Exception ex)
+                            {
+                                RunOnUiThread(() => Toast.MakeText(this, "حدث خطأ بالخادم **>" + ex.Message, ToastLength.Short).Show());
+                            }
+                            GetDetails();
+                        }).ContinueWith(result =>
                         {
-                            Toast.MakeText(this, "حدث خطأ بالخادم **>" + ex.Message, ToastLength.Short).Show();
-                        }
-                        GetDetails();
-                        listView.Adapter = new ReportsAdapter(this, tableItems);
+                            RunOnUiThread(() =>
+                            {
+                                listView.Adapter = new ReportsAdapter(this, tableItems);
+                                ShowLoading(false);
+                            });
+                        });
                     });
                     alt.SetNeutralButton("لا", (c, ev) =>
                     {
@@ -177,15 +187,16 @@ namespace AndroidGesture
         }
         private void GetDetails()
         {
+            retMsg = null;
             try
             {
                 var UserName = LocalData.prefs.GetString("userName", "");
                 var Password = LocalData.prefs.GetString("password", "");
                 lstdt = QuotationClient.GetOrdersForSetup(UserName, Password);
 
+                tableItems = new List<TableReport>();
                 if (lstdt != null && lstdt.Rows.Count > 0)
                 {
-                    tableItems = new List<TableReport>();
                     lstdt.DefaultView.Sort = "date DESC";
                     lstdt = lstdt.DefaultView.ToTable();
                     foreach (DataRow dt in lstdt.Rows)

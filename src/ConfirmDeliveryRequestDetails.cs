@@ -216,7 +216,14 @@ namespace AndroidGesture
                 });
                 if (dtOpp != null && dtOpp.Rows.Count > 0)
                 {
+                    // loadData puts back the stored lead; what the user entered to postpone it stays.
+                    bool postponed = cbxPostponed.Checked;
+                    string notes = txtnotes.Text;
+                    int reason = actionsSpinner.SelectedItemPosition;
                     loadData(dtOpp);
+                    cbxPostponed.Checked = postponed;
+                    txtnotes.Text = notes;
+                    actionsSpinner.SetSelection(reason);
                 }
                 ShowLoading(false);
             }

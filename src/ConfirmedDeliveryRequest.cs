@@ -142,7 +142,7 @@ namespace AndroidGesture
                 RunOnUiThread(() =>
                 {
 
-                    if (tableItems != null && tableItems.Count > 0)
+                    if (tableItems != null)
                     {
                         ReportsAdapter adapter = new AndroidGesture.Classes.ReportsAdapter(this, tableItems);
                         if (adapter != null)
@@ -181,7 +181,7 @@ namespace AndroidGesture
                         RunOnUiThread(() =>
                         {
 
-                            if (tableItems != null && tableItems.Count > 0)
+                            if (tableItems != null)
                             {
                                 ReportsAdapter adapter = new AndroidGesture.Classes.ReportsAdapter(this, tableItems);
                                 if (adapter != null)
@@ -226,7 +226,7 @@ namespace AndroidGesture
                 RunOnUiThread(() =>
                 {
 
-                    if (tableItems != null && tableItems.Count > 0)
+                    if (tableItems != null)
                     {
                         ReportsAdapter adapter = new AndroidGesture.Classes.ReportsAdapter(this, tableItems);
                         if (adapter != null)
@@ -272,7 +272,7 @@ namespace AndroidGesture
                 RunOnUiThread(() =>
                 {
 
-                    if (tableItems != null && tableItems.Count > 0)
+                    if (tableItems != null)
                     {
                         ReportsAdapter adapter = new AndroidGesture.Classes.ReportsAdapter(this, tableItems);
                         if (adapter != null)
@@ -295,7 +295,7 @@ namespace AndroidGesture
 
         private void ListViewDR_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            int docNo = Ext.ToInt(tableItems[e.Position].docNo.Split(':').Last().Trim());
+            int docNo = Ext.ToInt(((ReportsAdapter)listViewDR.Adapter)[e.Position].docNo.Split(':').Last().Trim());
             if (docNo != 0)
             {
                 Intent intent = new Intent(this, typeof(ConfirmDeliveryRequestDetails));
@@ -315,9 +315,9 @@ namespace AndroidGesture
 
                 DataTable dtBySales = LeadClient.GetBySalesPerson(userLogin, password, strPhone, dtDate, DeliveryStatus);
 
+                tableItems = new System.Collections.Generic.List<TableReport>();
                 if (dtBySales != null && dtBySales.Rows.Count > 0)
                 {
-                    tableItems = new System.Collections.Generic.List<TableReport>();
                     dtBySales.DefaultView.Sort = "UpdateDate DESC";
                     dtBySales = dtBySales.DefaultView.ToTable();
 

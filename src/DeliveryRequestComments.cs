@@ -74,7 +74,7 @@ namespace AndroidGesture
         {
             try
             {
-                if(!string.IsNullOrEmpty(txtComment.Text))
+                if(!string.IsNullOrEmpty(txtComment.Text.Trim()))
                 {
                     string comment = txtComment.Text.Trim();
                     string userLogin = LocalData.prefs.GetString("userName", "");
@@ -84,7 +84,7 @@ namespace AndroidGesture
 
                     txtComment.Text = string.Empty;
 
-                    this.OnResume();
+                    this.GetData();
                 }
             }
             catch (Exception ex)

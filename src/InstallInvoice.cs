@@ -166,7 +166,7 @@ namespace AndroidGesture
 
                             }
                         }
-                        else
+                        else if (lines.Count > 0)
                         {
                             var item = lines[0];
                             var product = item["productName"].ToString() != "False" ? item["productName"].ToString() : string.Empty;
@@ -224,6 +224,7 @@ namespace AndroidGesture
         }
         void SoSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
+            soId = 0;
             lblService.Text = string.Empty;
             txtprice.Text = "0.00";
             txtpriceAfterTax.Text = "0.00";
@@ -335,8 +336,8 @@ namespace AndroidGesture
                         decimal amountUntax = Math.Round(Ext.ToDecimal(order["amountUntax"]), 2);
                         decimal amountTotal = Math.Round(Ext.ToDecimal(order["amountTotal"]), 2);
                         txtprice.Text = amountUntax.ToString();
-                        txtpriceAfterTax.Text = amountTotal.ToString();
                         txtdiscount.Text = "0.00";
+                        txtpriceAfterTax.Text = amountTotal.ToString();
                         List<IDictionary<string, object>> lines = Serializer<List<IDictionary<string, object>>>.Desrialize(order["lines"].ToString());
                         if (lines != null)
                         {

@@ -81,7 +81,7 @@ namespace AndroidGesture
             {
                 RunOnUiThread(() =>
                 {
-                    if (tableItems != null && tableItems.Count > 0)
+                    if (tableItems != null)
                     {
                         HomeScreenAdapter mHomeScreenAdapter2 = new HomeScreenAdapter(this, tableItems);
                         if (mHomeScreenAdapter2 != null)
@@ -106,7 +106,7 @@ namespace AndroidGesture
                     {
                         RunOnUiThread(() =>
                         {
-                            if (tableItems != null && tableItems.Count > 0)
+                            if (tableItems != null)
                             {
                                 HomeScreenAdapter mHomeScreenAdapter2 = new HomeScreenAdapter(this, tableItems);
                                 if (mHomeScreenAdapter2 != null)
@@ -126,14 +126,15 @@ namespace AndroidGesture
 
         private void GetDetails()
         {
+            retMsg = null;
             try
             {
                 string strUserName = LocalData.prefs.GetString("userName", "");
                 string strPassword = LocalData.prefs.GetString("password", "");
                 DataTable data = StockClient.WarehouseReport(strUserName, strPassword);
+                tableItems = new List<TableItem>();
                 if (data != null && data.Rows.Count > 0)
                 {
-                    tableItems = new List<TableItem>();
                     foreach (DataRow dr in data.Rows)
                     {
                         tableItems.Add(new TableItem(" الصنف  :  " + dr["name"].ToString(), null, "  الكمية  :  " + dr["qty"].ToString()));

@@ -32,14 +32,6 @@ namespace AndroidGesture
                 userName = FindViewById<EditText>(Resource.Id.txtUserName);
                 pass = FindViewById<EditText>(Resource.Id.txtUserPassword);
 
-                int userID = LocalData.prefs.GetInt("userId", 0);
-                if (userID > 0)
-                {
-                    string userName = LocalData.prefs.GetString("userName", "");
-                    string password = LocalData.prefs.GetString("password", "");
-
-                    CheckPass(userName, password);
-                }
                 if (Intent.Extras != null)
                 {
                     Android.OS.Bundle extras = Intent.Extras;
@@ -48,9 +40,18 @@ namespace AndroidGesture
                     foreach (string key in keys)
                     {
                         System.Object value = extras.Get(key);
-                        dic.Add(key, value.ToString());
+                        dic.Add(key, value?.ToString());
                     }
-                    docid = int.Parse(dic["docNo"].ToString());
+                    if (dic.TryGetValue("docNo", out string docNo) && docNo != null)
+                        docid = int.Parse(docNo);
+                }
+                int userID = LocalData.prefs.GetInt("userId", 0);
+                if (userID > 0)
+                {
+                    string userName = LocalData.prefs.GetString("userName", "");
+                    string password = LocalData.prefs.GetString("password", "");
+
+                    CheckPass(userName, password);
                 }
             }
             catch (Exception ex)

@@ -501,7 +501,7 @@ namespace AndroidGesture
                 Intent intent = new Intent(this, typeof(MainActivity));
                 intent.AddFlags(ActivityFlags.ClearTop);
                 intent.PutExtra("docNo", messageBody.Data["docNo"]);
-                PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+                PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
@@ -525,7 +525,7 @@ namespace AndroidGesture
             }
             catch (Exception ex)
             {
-                Toast.MakeText(this, "حدث خطأ بالخادم **>" + ex.Message, ToastLength.Short).Show();
+                new Handler(Looper.MainLooper).Post(() => Toast.MakeText(this, "حدث خطأ بالخادم **>" + ex.Message, ToastLength.Short).Show());
 
             }
         }

@@ -146,6 +146,7 @@ namespace AndroidGesture
                     await GetLeadData();
 
                     ShowLoading(false);
+                    btnSave.Visibility = ViewStates.Invisible;
                 }
             }
         }
@@ -334,6 +335,7 @@ namespace AndroidGesture
                     await GetLeadData();
 
                     ShowLoading(false);
+                    btnSave.Visibility = ViewStates.Invisible;
                 }
             }
         }

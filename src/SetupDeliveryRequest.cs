@@ -119,7 +119,7 @@ namespace AndroidGesture
                 RunOnUiThread(new Action(() =>
                 {
 
-                    if (tableItems != null && tableItems.Count > 0)
+                    if (tableItems != null)
                     {
                         var adapter = new ReportsAdapter(this, tableItems);
                         if (adapter != null)
@@ -144,7 +144,7 @@ namespace AndroidGesture
                         RunOnUiThread(new Action(() =>
                         {
 
-                            if (tableItems != null && tableItems.Count > 0)
+                            if (tableItems != null)
                             {
                                 var adapter = new ReportsAdapter(this, tableItems);
                                 if (adapter != null)
@@ -176,7 +176,7 @@ namespace AndroidGesture
                 RunOnUiThread(new Action(() =>
                 {
 
-                    if (tableItems != null && tableItems.Count > 0)
+                    if (tableItems != null)
                     {
                         var adapter = new ReportsAdapter(this, tableItems);
                         if (adapter != null)
@@ -207,7 +207,7 @@ namespace AndroidGesture
                 RunOnUiThread(new Action(() =>
                 {
 
-                    if (tableItems != null && tableItems.Count > 0)
+                    if (tableItems != null)
                     {
                         var adapter = new ReportsAdapter(this, tableItems);
                         if (adapter != null)
@@ -224,7 +224,7 @@ namespace AndroidGesture
 
         void ListViewDR_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            var docno = tableItems[e.Position].docNo.Split(':').Last().Trim().ToInt();
+            var docno = ((ReportsAdapter)listViewDR.Adapter)[e.Position].docNo.Split(':').Last().Trim().ToInt();
 
             if (docno != 0)
             {
@@ -247,10 +247,10 @@ namespace AndroidGesture
 
                 var dtData = LeadClient.GetBySalesPersonServices(userName, password, strPhone, dtDate);
 
+                tableItems = new System.Collections.Generic.List<Classes.TableReport>();
                 if (dtData != null && dtData.Rows.Count > 0)
                 {
 
-                    tableItems = new System.Collections.Generic.List<Classes.TableReport>();
                     dtData.DefaultView.Sort = "UpdateDate DESC";
                     dtData = dtData.DefaultView.ToTable();
                     foreach (DataRow item in dtData.Rows)

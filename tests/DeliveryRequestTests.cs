@@ -28,6 +28,10 @@ namespace AndroidGesture.Tests
             Device.Click("btnSearch");
             Assert.Contains(":  103", Device.Rows("listViewDR").Single());
 
+            Device.Type("txtPhone", "0999");
+            Device.Click("btnSearch");
+            Assert.Empty(Device.Rows("listViewDR"));
+
             Device.Click("btnAll");
             Assert.Equal(3, Device.Rows("listViewDR").Count);
             Device.Tap("listViewDR", RowOf("listViewDR", ":  103"));
@@ -85,6 +89,9 @@ namespace AndroidGesture.Tests
             SignIn();
             OpenMenuEntry(2);
             Assert.Contains(":  106", Device.Rows("listViewDR").Single());
+            Device.Type("txtPhone", "0999");
+            Device.Click("btnSearch");
+            Assert.Empty(Device.Rows("listViewDR"));
             Device.Click("btnAll");
             Assert.Equal(2, Device.Rows("listViewDR").Count);
 

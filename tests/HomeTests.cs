@@ -52,6 +52,16 @@ namespace AndroidGesture.Tests
             Device.TapNotification();
             Assert.IsType<ConfirmDeliveryRequestDetails>(Device.Current);
             Assert.Equal("رقم الطلب : 101", Device.Text("lblInvoiceNo"));
+
+            // A second push before the first is tapped opens its own request.
+            Device.Push("103");
+            Device.Push("102");
+            Device.TapNotification();
+            Assert.Equal("رقم الطلب : 102", Device.Text("lblInvoiceNo"));
+
+            // A push without a docNo is reported as the server error, not a crash.
+            Device.Push(null);
+            Assert.StartsWith("حدث خطأ بالخادم", Device.Toasts.Last());
         }
 
         [Fact]

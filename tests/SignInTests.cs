@@ -1,4 +1,5 @@
 using System.Linq;
+using Android.Content;
 using Android.Host;
 using AndroidGesture.Classes;
 using Xunit;
@@ -36,6 +37,19 @@ namespace AndroidGesture.Tests
             Device.Boot(AppDir, DataDir);
             Assert.IsType<MainActivity>(Device.Current);
             Assert.Equal("3", Device.Text("requests"));
+        }
+
+        [Fact]
+        public void NotificationOpeningSignInWhileSignedInOpensItsRequest()
+        {
+            SignIn();
+            Device.Run(() => Device.Current.StartActivity(new Intent(Device.Current, typeof(Login)).PutExtra("from", "fcm")));
+            Assert.IsType<MainActivity>(Device.Current);
+            Assert.DoesNotContain(Device.Toasts, t => t.StartsWith("حدث خطأ بالخادم"));
+
+            Device.Run(() => Device.Current.StartActivity(new Intent(Device.Current, typeof(Login)).PutExtra("docNo", "101")));
+            Assert.IsType<ConfirmDeliveryRequestDetails>(Device.Current);
+            Assert.Equal("رقم الطلب : 101", Device.Text("lblInvoiceNo"));
         }
 
         [Fact]

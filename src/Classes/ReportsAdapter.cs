@@ -42,6 +42,7 @@ namespace AndroidGesture.Classes
                             t => t.docNo.ToLower().Contains
                                 (constraint.ToString().ToLower())));
 
+                returnObj.Values = new JavaList<TableReport>(results);
                 returnObj.Count = results.Count;
 
                 constraint.Dispose();
@@ -50,6 +51,8 @@ namespace AndroidGesture.Classes
 
             protected override void PublishResults(ICharSequence constraint, FilterResults results)
             {
+                // The matches are shown until the next filtering; no constraint shows all items.
+                _adapter.MatchItems = results.Values == null ? null : ((JavaList<TableReport>)results.Values).ToList();
                 _adapter.NotifyDataSetChanged();
 
                 // Releases the resources used by the Java object.
@@ -67,12 +70,12 @@ namespace AndroidGesture.Classes
 
         public override TableReport this[int position]
         {
-            get { return items[position]; }
+            get { return (MatchItems ?? items)[position]; }
         }
 
         public override int Count
         {
-            get { return items.Count; }
+            get { return (MatchItems ?? items).Count; }
         }
 
         public List<TableReport> AllItems
@@ -92,7 +95,7 @@ namespace AndroidGesture.Classes
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            var item = items[position];
+            var item = this[position];
             View view = convertView;
             if (view == null) // no view to re-use, create new
                 view = context.LayoutInflater.Inflate(Resource.Layout.TableRow, null);

@@ -96,12 +96,35 @@ namespace Android.App
         }
     }
 
-    [Flags] public enum PendingIntentFlags { OneShot = 0x40000000 }
+    [Flags] public enum PendingIntentFlags { OneShot = 0x40000000, UpdateCurrent = 0x08000000 }
 
+    // As on Android: while one for the same activity, action, data and request code is live, it is
+    // handed out again, keeping its old extras unless UpdateCurrent; a OneShot one ends when sent.
     public class PendingIntent : Java.Lang.Object
     {
+        static readonly Dictionary<string, PendingIntent> live = new Dictionary<string, PendingIntent>();
         internal Intent Intent;
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
+        string key;
+        bool oneShot;
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            string key = $"{Device.Generation}|{intent.Component}|{intent.Action}|{intent.Data}|{requestCode}";
+            lock (live)
+            {
+                if (!live.TryGetValue(key, out var p))
+                    live[key] = p = new PendingIntent { Intent = intent, key = key, oneShot = (flags & PendingIntentFlags.OneShot) != 0 };
+                else if ((flags & PendingIntentFlags.UpdateCurrent) != 0)
+                    p.Intent = intent;
+                return p;
+            }
+        }
+
+        internal Intent Send()
+        {
+            if (oneShot) lock (live) live.Remove(key);
+            return Intent;
+        }
     }
 
     public class Notification : Java.Lang.Object

@@ -492,15 +492,17 @@ namespace Android.Host
             if (r.Enabled) r.PerformRefresh();
         });
 
-        // A push message with data {docNo} and a notification title/body, handed to the app's
-        // messaging service (created anew, on a worker thread as Firebase does).
+        // A push message with data {docNo} (none when docNo is null) and a notification title/body,
+        // handed to the app's messaging service (created anew, on a worker thread as Firebase does).
         public static void Push(string docNo, string title = null, string body = null)
         {
             if (!Booted) throw new DeviceException("the device is not booted");
             var type = App.GetTypes().FirstOrDefault(t => typeof(FirebaseMessagingService).IsAssignableFrom(t)
                 && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")))
                 ?? throw new DeviceException("the app has no Firebase messaging service");
-            var msg = new RemoteMessage("fcm", new Dictionary<string, string> { { "docNo", docNo } }, title ?? "New request", body ?? "Request " + docNo);
+            var data = new Dictionary<string, string>();
+            if (docNo != null) data["docNo"] = docNo;
+            var msg = new RemoteMessage("fcm", data, title ?? "New request", body ?? "Request " + docNo);
             var worker = new Thread(() => Guard(() => ((FirebaseMessagingService)Activator.CreateInstance(type)).OnMessageReceived(msg))) { IsBackground = true };
             worker.Start();
             worker.Join();
@@ -516,7 +518,7 @@ namespace Android.Host
                 n = notifications.LastOrDefault() ?? throw new DeviceException("no notification");
                 if (n.AutoCancel) notifications.Remove(n);
             }
-            if (n.ContentIntent != null) Launch(n.ContentIntent.Intent);
+            if (n.ContentIntent != null) Launch(n.ContentIntent.Send());
         });
 
         // Runs action on the UI thread (its exception goes to the caller), then waits until quiet.

@@ -1,5 +1,7 @@
-// Stand-in for Android.OS (Bundle, Build), written from the app's calls.
+// Stand-in for Android.OS (Bundle, Build, the main looper's Handler), written from the app's calls.
+using System;
 using System.Collections.Generic;
+using Android.Host;
 
 namespace Android.OS
 {
@@ -9,6 +11,18 @@ namespace Android.OS
         internal Bundle(IDictionary<string, object> values) { Values = new Dictionary<string, object>(values); }
         public ICollection<string> KeySet() => Values.Keys;
         public object Get(string key) => Values.TryGetValue(key, out var v) ? v : null;
+    }
+
+    public sealed class Looper : Java.Lang.Object
+    {
+        public static Looper MainLooper { get; } = new Looper();
+    }
+
+    // Posts to the UI thread (the only looper here).
+    public class Handler : Java.Lang.Object
+    {
+        public Handler(Looper looper) { }
+        public bool Post(Action action) { Device.PostUi(action, null); return true; }
     }
 
     public enum BuildVersionCodes { O = 26 }

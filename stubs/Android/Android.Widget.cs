@@ -201,6 +201,7 @@ namespace Android.Widget
         }
 
         public void SetSelection(int position) { Selected = position; ScheduleCheck(); }
+        public int SelectedItemPosition => Selected;
 
         // ItemSelected is raised from the posted layout pass, once, for the final selection.
         void ScheduleCheck()
@@ -223,7 +224,10 @@ namespace Android.Widget
     {
         Context context;
         string text;
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { context = context, text = text };
+        // As on Android, only a thread with a looper (here the UI thread) can make a toast.
+        public static Toast MakeText(Context context, string text, ToastLength duration) => Device.OnUiThread
+            ? new Toast { context = context, text = text }
+            : throw new Java.Lang.RuntimeException("Can't toast on a thread that has not called Looper.prepare()");
         public void Show() => Device.AddToast(text, context);
     }
 

@@ -10,6 +10,11 @@ namespace Java.Lang
 
     public interface ICharSequence : IDisposable { }
 
+    public class RuntimeException : Exception
+    {
+        public RuntimeException(string message) : base(message) { }
+    }
+
     // Wraps a plain value handed out where the binding gives a Java object (adapter items).
     class Boxed : Object, ICharSequence
     {
