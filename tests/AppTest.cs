@@ -68,6 +68,21 @@ namespace AndroidGesture.Tests
             return row;
         }
 
+        /// <summary>
+        /// Refreshes the list while the back office refuses the stored password, then again after
+        /// emptying its data: the error is shown once, and the list ends empty.
+        /// </summary>
+        protected void RefreshFailsThenFindsNothing(string list, Action<Db> empty)
+        {
+            lock (BackOffice.Sync) BackOffice.Data.Users[0].Password = "changed";
+            Device.Refresh(list);
+            Assert.Single(Device.Toasts, t => t.StartsWith("حدث خطأ بالخادم"));
+            lock (BackOffice.Sync) { BackOffice.Data.Users[0].Password = "1111"; empty(BackOffice.Data); }
+            Device.Refresh(list);
+            Assert.Single(Device.Toasts, t => t.StartsWith("حدث خطأ بالخادم"));
+            Assert.Empty(Device.Rows(list));
+        }
+
         protected T Locked<T>(Func<Db, T> read)
         {
             lock (BackOffice.Sync) return read(BackOffice.Data);

@@ -119,15 +119,7 @@ namespace AndroidGesture.Tests
             Device.Yes();
             Assert.Equal(2, Locked(db => db.Orders.Single(o => o.Id == 207).SetupState));
             Assert.Contains("SO206", Device.Rows("listView").Single());
-
-            // A failed refresh shows its error once; a later one that finds nothing empties the list.
-            lock (BackOffice.Sync) BackOffice.Data.Users[0].Password = "changed";
-            Device.Refresh("listView");
-            Assert.Single(Device.Toasts, t => t.StartsWith("حدث خطأ بالخادم"));
-            lock (BackOffice.Sync) { BackOffice.Data.Users[0].Password = "1111"; BackOffice.Data.Orders.Single(o => o.Id == 206).SetupState = 2; }
-            Device.Refresh("listView");
-            Assert.Single(Device.Toasts, t => t.StartsWith("حدث خطأ بالخادم"));
-            Assert.Empty(Device.Rows("listView"));
+            RefreshFailsThenFindsNothing("listView", db => db.Orders.Single(o => o.Id == 206).SetupState = 2);
 
             lock (BackOffice.Sync) foreach (var o in BackOffice.Data.Orders.Where(o => o.Id == 206 || o.Id == 207)) o.SetupState = 0;
             Device.Refresh("listView");

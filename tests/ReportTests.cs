@@ -15,15 +15,7 @@ namespace AndroidGesture.Tests
             lock (BackOffice.Sync) BackOffice.Data.StockOf(1, 1).Qty = 6;
             Device.Refresh("listView");
             Assert.Contains(Device.Rows("listView"), r => r.Contains("Solar Heater 200L") && r.Contains(":  6"));
-
-            // A failed refresh shows its error once; a later one that finds nothing empties the list.
-            lock (BackOffice.Sync) BackOffice.Data.Users[0].Password = "changed";
-            Device.Refresh("listView");
-            Assert.Single(Device.Toasts, t => t.StartsWith("حدث خطأ بالخادم"));
-            lock (BackOffice.Sync) { BackOffice.Data.Users[0].Password = "1111"; BackOffice.Data.Stock.Clear(); }
-            Device.Refresh("listView");
-            Assert.Single(Device.Toasts, t => t.StartsWith("حدث خطأ بالخادم"));
-            Assert.Empty(Device.Rows("listView"));
+            RefreshFailsThenFindsNothing("listView", db => db.Stock.Clear());
         }
 
         [Fact]
