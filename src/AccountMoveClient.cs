@@ -8,13 +8,13 @@ namespace AndroidGesture
     {
         public static bool CreateCostEntry(string userName, string password, string origin)
         {
-            JObject Params = new JObject
+            JObject data = new JObject
             {
                 ["userName"] = userName,
                 ["password"] = password,
                 ["origin"] = origin
             };
-            return HttpApiClient.ExecutePostScaler<bool>("api/AccountMove/CreateCostEntry", Params);
+            return HttpApiClient.ExecutePostScaler<bool>("api/AccountMove/CreateCostEntry", data);
         }
     }
 }

@@ -81,9 +81,9 @@ namespace AndroidGesture
                 {
                     if (tableItems != null)
                     {
-                        ReportsAdapter ImageListingItem = new ReportsAdapter(this, tableItems);
-                        if (ImageListingItem != null)
-                            listView.Adapter = ImageListingItem;
+                        ReportsAdapter adapter = new ReportsAdapter(this, tableItems);
+                        if (adapter != null)
+                            listView.Adapter = adapter;
                     }
                     if (!string.IsNullOrEmpty(retMsg))
                         Toast.MakeText(this, retMsg, ToastLength.Short).Show();
@@ -104,9 +104,9 @@ namespace AndroidGesture
                         {
                             if (tableItems != null)
                             {
-                                ReportsAdapter ImageListingItem = new ReportsAdapter(this, tableItems);
-                                if (ImageListingItem != null)
-                                    listView.Adapter = ImageListingItem;
+                                ReportsAdapter adapter = new ReportsAdapter(this, tableItems);
+                                if (adapter != null)
+                                    listView.Adapter = adapter;
                             }
                             if (!string.IsNullOrEmpty(retMsg))
                                 Toast.MakeText(this, retMsg, ToastLength.Short).Show();
@@ -199,12 +199,12 @@ namespace AndroidGesture
                 {
                     lstdt.DefaultView.Sort = "date DESC";
                     lstdt = lstdt.DefaultView.ToTable();
-                    foreach (DataRow dt in lstdt.Rows)
+                    foreach (DataRow row in lstdt.Rows)
                     {
                         var item = new TableReport(
-                            " أمر البيع  :  " + dt["name"].ToString(),
-                            " التاريخ  :  " + dt["date"].ToString(),
-                            " الصنف  :  " + dt["Product"].ToString(),
+                            " أمر البيع  :  " + row["name"].ToString(),
+                            " التاريخ  :  " + row["date"].ToString(),
+                            " الصنف  :  " + row["Product"].ToString(),
                             null
                             );
                         tableItems.Add(item);

@@ -128,9 +128,9 @@ namespace AndroidGesture
                             if (dtActions != null && dtActions.Rows.Count > 0)
                             {
                                 var modelItems = new List<string>();
-                                foreach (DataRow dt in dtActions.Rows)
+                                foreach (DataRow row in dtActions.Rows)
                                 {
-                                    modelItems.Add(dt["name"].ToString());
+                                    modelItems.Add(row["name"].ToString());
                                 }
                                 var adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, modelItems);
                                 adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);

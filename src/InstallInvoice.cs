@@ -25,7 +25,7 @@ namespace AndroidGesture
         DataTable dtso;
         private int soId;
         private string strSelDocNo;
-        private string strOigin;
+        private string strOrigin;
         private int intCustomerInOrder;
         private Com.Wang.Avi.AVLoadingIndicatorView avi;
         private FrameLayout loadingLayout;
@@ -150,7 +150,7 @@ namespace AndroidGesture
                 if (dt != null && dt.Count > 0)
                 {
                     IDictionary<string, object> order = dt[0];
-                    strOigin = order["name"].ToString().Split("/")[0].Trim();
+                    strOrigin = order["name"].ToString().Split("/")[0].Trim();
                     lblSoNo.Text = order["name"].ToString();
                     intCustomerInOrder = Ext.ToInt(order["partnerId"]);
                     List<IDictionary<string, object>> lines = Serializer<List<IDictionary<string, object>>>.Desrialize(order["lines"].ToString());
@@ -188,12 +188,12 @@ namespace AndroidGesture
                             dtso.DefaultView.Sort = "name";
                             dtso = dtso.DefaultView.ToTable();
 
-                            var soDataSourse = new List<string>();
+                            var soDataSource = new List<string>();
                             foreach (DataRow dr in dtso.Rows)
                             {
-                                soDataSourse.Add(dr["name"].ToString());
+                                soDataSource.Add(dr["name"].ToString());
                             }
-                            var dataAdapterSource = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, soDataSourse);
+                            var dataAdapterSource = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, soDataSource);
                             dataAdapterSource.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
                             soSpinner.Adapter = dataAdapterSource;
                         }
@@ -297,7 +297,7 @@ namespace AndroidGesture
                 string strUserName = LocalData.prefs.GetString("userName", "");
                 string strPassword = LocalData.prefs.GetString("password", "");
 
-                if (soId > 0 && DocId > 0 && !string.IsNullOrEmpty(strSelDocNo) && !string.IsNullOrEmpty(strOigin))
+                if (soId > 0 && DocId > 0 && !string.IsNullOrEmpty(strSelDocNo) && !string.IsNullOrEmpty(strOrigin))
                 {
                     decimal discount = Ext.ToDecimal(txtdiscount.Text.Trim());
                     InvoiceClient.CreateInvoiceSetupAfterSale(strUserName, strPassword, soId, DocId, intCustomerInOrder, (double)discount);

@@ -83,10 +83,10 @@ namespace AndroidGesture
                 {
                     if (tableItems != null)
                     {
-                        HomeScreenAdapter mHomeScreenAdapter2 = new HomeScreenAdapter(this, tableItems);
-                        if (mHomeScreenAdapter2 != null)
+                        HomeScreenAdapter adapter = new HomeScreenAdapter(this, tableItems);
+                        if (adapter != null)
                         {
-                            listView.Adapter = mHomeScreenAdapter2;
+                            listView.Adapter = adapter;
                         }
                     }
                     if (!string.IsNullOrEmpty(retMsg))
@@ -108,10 +108,10 @@ namespace AndroidGesture
                         {
                             if (tableItems != null)
                             {
-                                HomeScreenAdapter mHomeScreenAdapter2 = new HomeScreenAdapter(this, tableItems);
-                                if (mHomeScreenAdapter2 != null)
+                                HomeScreenAdapter adapter = new HomeScreenAdapter(this, tableItems);
+                                if (adapter != null)
                                 {
-                                    listView.Adapter = mHomeScreenAdapter2;
+                                    listView.Adapter = adapter;
                                 }
                             }
                             if (!string.IsNullOrEmpty(retMsg))

@@ -124,14 +124,14 @@ namespace AndroidGesture
                 Bundle extras = Intent.Extras;
 
                 ICollection<string> keys = extras.KeySet();
-                Dictionary<string, string> barcodeValues = new Dictionary<string, string>();
+                Dictionary<string, string> extraValues = new Dictionary<string, string>();
 
                 foreach (string keyValue in keys)
                 {
                     var extraObject = extras.Get(keyValue);
-                    barcodeValues.Add(keyValue, extraObject.ToString());
+                    extraValues.Add(keyValue, extraObject.ToString());
                 }
-                var docNo = int.Parse(barcodeValues["docNo"].ToString());
+                var docNo = int.Parse(extraValues["docNo"].ToString());
 
                 if (docNo > 0)
                 {

@@ -160,10 +160,10 @@ namespace AndroidGesture
                             string invoiceItems = dr["invoiceItems"].ToString() != "False" ? dr["invoiceItems"].ToString() : string.Empty;
                             string txtdate_invoice = dateInvoice + " (" + state + ")";
                             // add to table
-                            TableReport row11 = new TableReport("تاريخ الفاتورة  :  " + (txtdate_invoice), " أسم العميل  :  " + (customerName),
+                            TableReport report = new TableReport("تاريخ الفاتورة  :  " + (txtdate_invoice), " أسم العميل  :  " + (customerName),
                             (txtHeader + " : " + origin + originOld), ("الأصناف : " + invoiceItems));
-                            row11.extra1 = ("السعر الأجمالى : " + amount_total + " " + currency);
-                            tableItems.Add(row11);
+                            report.extra1 = ("السعر الأجمالى : " + amount_total + " " + currency);
+                            tableItems.Add(report);
                         }
 
 

@@ -276,11 +276,11 @@ namespace AndroidGesture
 
                         // The blank row gives the spinner an empty first choice. Picking it yields
                         // an empty strSelDocNo, so soId stays 0 and both View and Save do nothing.
-                        DataRow definedRow = dtso.NewRow();
-                        definedRow["id"] = 0;
-                        definedRow["name"] = "";
+                        DataRow emptyRow = dtso.NewRow();
+                        emptyRow["id"] = 0;
+                        emptyRow["name"] = "";
 
-                        dtso.Rows.Add(definedRow);
+                        dtso.Rows.Add(emptyRow);
 
                         // MissingSchemaAction.Add copies the order rows and adds any extra columns
                         // they carry. Only id and name are read later.
@@ -356,11 +356,11 @@ namespace AndroidGesture
 
                 decimal tax = discountedPrice * 5 / 100;
 
-                decimal insuranceValue = discountedPrice + tax;
+                decimal priceAfterTax = discountedPrice + tax;
 
                 // Math.Round defaults to banker's rounding, so a midpoint such as 10.125 becomes
                 // 10.12.
-                txtpriceAfterTax.Text = Math.Round(insuranceValue, 2).ToString();
+                txtpriceAfterTax.Text = Math.Round(priceAfterTax, 2).ToString();
             }
             else
             {

@@ -255,19 +255,19 @@ namespace AndroidGesture
                     dtData = dtData.DefaultView.ToTable();
                     foreach (DataRow item in dtData.Rows)
                     {
-                            string custmer_name = item["Customer"].ToString() != "False" ? item["Customer"].ToString() : string.Empty;
-                            string custmer_updatedate = !item.IsNull("UpdateDate") ? item["UpdateDate"].ToString() : string.Empty;
+                            string customerName = item["Customer"].ToString() != "False" ? item["Customer"].ToString() : string.Empty;
+                            string updateDate = !item.IsNull("UpdateDate") ? item["UpdateDate"].ToString() : string.Empty;
                             string phone = item["Phone"].ToString() != "False" ? item["Phone"].ToString() : string.Empty;
                             string mobile = item["Mobile"].ToString() != "False" ? item["Mobile"].ToString() : string.Empty;
                             string country = item["Country"].ToString() != "False" ? item["Country"].ToString() : string.Empty;
                             string city = item["City"].ToString() != "False" ? item["City"].ToString() : string.Empty;
                             string street1 = item["Street"].ToString() != "False" ? item["Street"].ToString() : string.Empty;
                             string street2 = item["Street2"].ToString() != "False" ? item["Street2"].ToString() : string.Empty;
-                            string items = item["Product"].ToString() != "False" ? item["Product"].ToString() : string.Empty;
+                            string product = item["Product"].ToString() != "False" ? item["Product"].ToString() : string.Empty;
                             tableItems.Add(new Classes.TableReport(
                                 "  الطلب  :  " + item["id"].ToString(), // document no
-                                " العميل  :  " + custmer_name + " - " + items, //customer_name
-                                " التاريخ  :  " + custmer_updatedate, //date
+                                " العميل  :  " + customerName + " - " + product, //customer_name
+                                " التاريخ  :  " + updateDate, //date
                                 " هاتف العميل : " + phone + " - " + mobile));
                             tableItems.Last().extra1 = " العنوان : "+ country +" "+ city + " " + street1 + " " + street2;
 
