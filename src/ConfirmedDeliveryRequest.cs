@@ -198,7 +198,7 @@ namespace AndroidGesture
 
                             ShowLoading(false);
 
-                            swipeRefreshLayout.Refreshing = (false);
+                            swipeRefreshLayout.Refreshing = false;
                         });
 
                     });
@@ -210,7 +210,7 @@ namespace AndroidGesture
         {
             txtPhone.Text = txtDate.Text = string.Empty;
             strPhone = null;
-            dtDate = (DateTime?)null;
+            dtDate = null;
 
             RunOnUiThread(() =>
             {
@@ -342,7 +342,7 @@ namespace AndroidGesture
             }
             catch (Exception ex)
             {
-                retMsg = ("حدث خطأ بالخادم **>" + ex.Message);
+                retMsg = "حدث خطأ بالخادم **>" + ex.Message;
             }
         }
 

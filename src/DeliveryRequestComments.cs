@@ -61,7 +61,7 @@ namespace AndroidGesture
 
             if (Intent.HasExtra("docNo"))
             {
-                DocId = (Intent.GetIntExtra("docNo", 0));
+                DocId = Intent.GetIntExtra("docNo", 0);
 
                 if (DocId > 0)
                 {

@@ -63,9 +63,9 @@ namespace AndroidGesture
             txtpriceAfterTax = FindViewById<EditText>(Resource.Id.txtTaxDiscount);
             txtdiscount.TextChanged += Txtdiscount_TextChanged;
 
-            if ((Intent).HasExtra("docNo"))
+            if (Intent.HasExtra("docNo"))
             {
-                DocId = (Intent).GetIntExtra("docNo", 0);
+                DocId = Intent.GetIntExtra("docNo", 0);
                 if (DocId > 0)
                 {
                     this.RunOnUiThread(() =>
@@ -81,9 +81,9 @@ namespace AndroidGesture
         {
             base.OnResume();
 
-            if ((Intent).HasExtra("docNo"))
+            if (Intent.HasExtra("docNo"))
             {
-                DocId = (Intent).GetIntExtra("docNo", 0);
+                DocId = Intent.GetIntExtra("docNo", 0);
                 if (DocId > 0)
                 {
                     this.RunOnUiThread(() =>

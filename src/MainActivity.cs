@@ -131,7 +131,7 @@ namespace AndroidGesture
                     var extraObject = extras.Get(keyValue);
                     extraValues.Add(keyValue, extraObject.ToString());
                 }
-                var docNo = int.Parse(extraValues["docNo"].ToString());
+                var docNo = int.Parse(extraValues["docNo"]);
 
                 if (docNo > 0)
                 {
@@ -489,7 +489,6 @@ namespace AndroidGesture
         {
             base.OnMessageReceived(message);
 
-            string from = message.From;
             string body = message.GetNotification().Body;
             SendNotification(message);
         }

@@ -160,9 +160,9 @@ namespace AndroidGesture
                             string invoiceItems = dr["invoiceItems"].ToString() != "False" ? dr["invoiceItems"].ToString() : string.Empty;
                             string txtdate_invoice = dateInvoice + " (" + state + ")";
                             // add to table
-                            TableReport report = new TableReport("تاريخ الفاتورة  :  " + (txtdate_invoice), " أسم العميل  :  " + (customerName),
-                            (txtHeader + " : " + origin + originOld), ("الأصناف : " + invoiceItems));
-                            report.extra1 = ("السعر الأجمالى : " + amount_total + " " + currency);
+                            TableReport report = new TableReport("تاريخ الفاتورة  :  " + txtdate_invoice, " أسم العميل  :  " + customerName,
+                            txtHeader + " : " + origin + originOld, "الأصناف : " + invoiceItems);
+                            report.extra1 = "السعر الأجمالى : " + amount_total + " " + currency;
                             tableItems.Add(report);
                         }
 

@@ -217,8 +217,6 @@ namespace AndroidGesture
         {
             try
             {
-                string result = string.Empty;
-
                 string userName = LocalData.prefs.GetString("userName", "");
                 string userPass = LocalData.prefs.GetString("password", "");
 
@@ -531,8 +529,6 @@ namespace AndroidGesture
 
             try
             {
-                string result = string.Empty;
-
                 string userName = LocalData.prefs.GetString("userName", "");
                 string userPass = LocalData.prefs.GetString("password", "");
 
@@ -566,7 +562,7 @@ namespace AndroidGesture
                                 prodIds.Add(Ext.ToInt(r["productId"]));
                             }
 
-                            lblitem.Text = string.Join(" + ", prods.Select(x => x.ToString()));
+                            lblitem.Text = string.Join(" + ", prods);
                             productIds = (int[])prodIds.ToArray(typeof(int));
                         }
                         else
@@ -594,8 +590,8 @@ namespace AndroidGesture
                         // These assignments leave txtDiscount alone, so the server total stays
                         // shown until the discount is edited and the handler recomputes it from
                         // the untaxed price.
-                        txtprice.Text = Math.Round(Ext.ToDecimal(amountUntax), 2).ToString();
-                        txtpriceAfterTax.Text = Math.Round(Ext.ToDecimal(amountTotal), 2).ToString();
+                        txtprice.Text = amountUntax.ToString();
+                        txtpriceAfterTax.Text = amountTotal.ToString();
                         btnSave.Visibility = ViewStates.Visible;
                     }
                 }
@@ -622,8 +618,6 @@ namespace AndroidGesture
         {
             saveTost = null;
             saveRslt = false;
-            string result = string.Empty;
-
             string userName = LocalData.prefs.GetString("userName", "");
             string userPass = LocalData.prefs.GetString("password", "");
 
@@ -635,7 +629,7 @@ namespace AndroidGesture
                     // GetDetails.
                     if (Array.IndexOf(productIds, productinLead) == -1)
                     {
-                        saveTost = $"خطأ .. المنتج في طلب التوصيل مختلف عنه في أمر البيع";
+                        saveTost = "خطأ .. المنتج في طلب التوصيل مختلف عنه في أمر البيع";
                         saveRslt = false;
                         return;
                     }
@@ -646,7 +640,7 @@ namespace AndroidGesture
                     // A serial on screen without a lot id stops here, before any server call.
                     if (!string.IsNullOrEmpty(lblserial.Text.Trim()) && intLotId == 0)
                     {
-                        saveTost = $"خطأ .. رقم السيريال غير صحيح .. رجاء مراجعة قسم العمليات";
+                        saveTost = "خطأ .. رقم السيريال غير صحيح .. رجاء مراجعة قسم العمليات";
                         saveRslt = false;
                         return;
                     }
@@ -680,8 +674,6 @@ namespace AndroidGesture
         {
             try
             {
-                string result = string.Empty;
-
                 string userName = LocalData.prefs.GetString("userName", "");
                 string userPass = LocalData.prefs.GetString("password", "");
 

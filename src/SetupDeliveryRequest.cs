@@ -116,7 +116,7 @@ namespace AndroidGesture
             RunOnUiThread(() => ShowLoading(true));
             System.Threading.Tasks.Task.Run(() => GetData()).ContinueWith((result) =>
             {
-                RunOnUiThread(new Action(() =>
+                RunOnUiThread(() =>
                 {
 
                     if (tableItems != null)
@@ -130,7 +130,7 @@ namespace AndroidGesture
                         Toast.MakeText(this, retMsg, ToastLength.Short).Show();
 
                     ShowLoading(false);
-                }));
+                });
             });
 
 
@@ -141,7 +141,7 @@ namespace AndroidGesture
                     RunOnUiThread(() => ShowLoading(true));
                     System.Threading.Tasks.Task.Run(() => GetData()).ContinueWith((result) =>
                     {
-                        RunOnUiThread(new Action(() =>
+                        RunOnUiThread(() =>
                         {
 
                             if (tableItems != null)
@@ -157,7 +157,7 @@ namespace AndroidGesture
                             ShowLoading(false);
                             swipeRefreshLayout.Refreshing = false;
 
-                        }));
+                        });
                     });
                 };
             }
@@ -173,7 +173,7 @@ namespace AndroidGesture
             RunOnUiThread(() => ShowLoading(true));
             System.Threading.Tasks.Task.Run(() => GetData()).ContinueWith((result) =>
             {
-                RunOnUiThread(new Action(() =>
+                RunOnUiThread(() =>
                 {
 
                     if (tableItems != null)
@@ -187,7 +187,7 @@ namespace AndroidGesture
                         Toast.MakeText(this, retMsg, ToastLength.Short).Show();
 
                     ShowLoading(false);
-                }));
+                });
             });
         }
 
@@ -204,7 +204,7 @@ namespace AndroidGesture
             RunOnUiThread(() => ShowLoading(true));
             System.Threading.Tasks.Task.Run(() => GetData()).ContinueWith((result) =>
             {
-                RunOnUiThread(new Action(() =>
+                RunOnUiThread(() =>
                 {
 
                     if (tableItems != null)
@@ -218,7 +218,7 @@ namespace AndroidGesture
                         Toast.MakeText(this, retMsg, ToastLength.Short).Show();
 
                     ShowLoading(false);
-                }));
+                });
             });
         }
 
