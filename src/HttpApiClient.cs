@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -33,7 +34,7 @@ namespace AndroidGesture
                 }
                 else
                 {
-                    if ((int)response.StatusCode == 404)
+                    if (response.StatusCode == HttpStatusCode.NotFound)
                     {
                         return jObj;
                     }
@@ -60,7 +61,7 @@ namespace AndroidGesture
                 }
                 else
                 {
-                    if ((int)response.StatusCode == 404)
+                    if (response.StatusCode == HttpStatusCode.NotFound)
                     {
                         return jObj;
                     }
@@ -256,7 +257,7 @@ namespace AndroidGesture
                     }
                     else
                     {
-                        if ((int)response.StatusCode == 404)
+                        if (response.StatusCode == HttpStatusCode.NotFound)
                         {
                             return null;
                         }
@@ -291,7 +292,7 @@ namespace AndroidGesture
                     }
                     else
                     {
-                        if ((int)response.StatusCode == 404)
+                        if (response.StatusCode == HttpStatusCode.NotFound)
                         {
                             return null;
                         }
@@ -324,7 +325,7 @@ namespace AndroidGesture
                     }
                     else
                     {
-                        if ((int)response.StatusCode == 404)
+                        if (response.StatusCode == HttpStatusCode.NotFound)
                         {
                             return null;
                         }
@@ -357,7 +358,7 @@ namespace AndroidGesture
                     }
                     else
                     {
-                        if ((int)response.StatusCode == 404)
+                        if (response.StatusCode == HttpStatusCode.NotFound)
                         {
                             return default(T);
                         }
@@ -392,7 +393,7 @@ namespace AndroidGesture
                     }
                     else
                     {
-                        if ((int)response.StatusCode == 404)
+                        if (response.StatusCode == HttpStatusCode.NotFound)
                         {
                             return default(T);
                         }
