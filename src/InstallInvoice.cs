@@ -146,10 +146,10 @@ namespace AndroidGesture
                 string strUserName = LocalData.prefs.GetString("userName", "");
                 string strPassword = LocalData.prefs.GetString("password", "");
 
-                List<IDictionary<string, object>> dt = QuotationClient.GetByIdDtl(strUserName, strPassword, DocId);
-                if (dt != null && dt.Count > 0)
+                List<IDictionary<string, object>> data = QuotationClient.GetByIdDtl(strUserName, strPassword, DocId);
+                if (data != null && data.Count > 0)
                 {
-                    IDictionary<string, object> order = dt[0];
+                    IDictionary<string, object> order = data[0];
                     strOrigin = order["name"].ToString().Split("/")[0].Trim();
                     lblSoNo.Text = order["name"].ToString();
                     intCustomerInOrder = Ext.ToInt(order["partnerId"]);
@@ -329,10 +329,10 @@ namespace AndroidGesture
                     string strUserName = LocalData.prefs.GetString("userName", "");
                     string strPassword = LocalData.prefs.GetString("password", "");
 
-                    List<IDictionary<string, object>> dt = QuotationClient.GetByIdDtl(strUserName, strPassword, soId);
-                    if (dt != null && dt.Count > 0)
+                    List<IDictionary<string, object>> data = QuotationClient.GetByIdDtl(strUserName, strPassword, soId);
+                    if (data != null && data.Count > 0)
                     {
-                        IDictionary<string, object> order = dt[0];
+                        IDictionary<string, object> order = data[0];
                         decimal amountUntax = Math.Round(Ext.ToDecimal(order["amountUntax"]), 2);
                         decimal amountTotal = Math.Round(Ext.ToDecimal(order["amountTotal"]), 2);
                         txtprice.Text = amountUntax.ToString();

@@ -536,13 +536,13 @@ namespace AndroidGesture
 
                 if (data != null && data.Count > 0)
                 {
-                    var dtLines = data[0];
+                    var order = data[0];
 
-                    whId = Ext.ToInt(dtLines["warehouseId"]);
-                    decimal amountUntax = Math.Round(Ext.ToDecimal(dtLines["amountUntax"]), 2);
-                    decimal amountTotal = Math.Round(Ext.ToDecimal(dtLines["amountTotal"]), 2);
+                    whId = Ext.ToInt(order["warehouseId"]);
+                    decimal amountUntax = Math.Round(Ext.ToDecimal(order["amountUntax"]), 2);
+                    decimal amountTotal = Math.Round(Ext.ToDecimal(order["amountTotal"]), 2);
 
-                    var lines = Serializer<System.Collections.Generic.List<System.Collections.Generic.IDictionary<string, object>>>.Desrialize(dtLines["lines"].ToString());
+                    var lines = Serializer<System.Collections.Generic.List<System.Collections.Generic.IDictionary<string, object>>>.Desrialize(order["lines"].ToString());
 
                     if (lines != null)
                     {

@@ -40,7 +40,7 @@ namespace AndroidGesture.Classes
         public static string Decrypt(string cipherString, bool useHashing)
         {
             byte[] keyArray;
-            byte[] toEncryptArray = Convert.FromBase64String(cipherString);
+            byte[] toDecryptArray = Convert.FromBase64String(cipherString);
 
             string strKey = "utf-8";
 
@@ -63,7 +63,7 @@ namespace AndroidGesture.Classes
             tdes.Padding = PaddingMode.PKCS7;
 
             ICryptoTransform cTransform = tdes.CreateDecryptor();
-            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
             tdes.Clear();
 
             return UTF8Encoding.UTF8.GetString(resultArray);
